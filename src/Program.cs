@@ -38,11 +38,11 @@ namespace File_Join
             Console.WriteLine("File Joinig Started...");
              string loc = Program.GetLocation();
             //check log/auth
-            Program.txtpath = loc + "\\Log.txt";
+            Program.txtpath = loc + Path.DirectorySeparatorChar + "Log.txt";
             StreamReader read = new StreamReader(Program.txtpath);
             string[] con = File.ReadAllLines(Program.txtpath);
             read.Close();
-            string file = loc + "\\" + Program.Dcrypt(con[0].Trim());
+            string file = loc + Path.DirectorySeparatorChar + Program.Dcrypt(con[0].Trim());
           
             if (con.Length == 2)
             {
@@ -76,7 +76,7 @@ namespace File_Join
         {
             string ExActPath = System.Reflection.Assembly.GetExecutingAssembly().Location.ToString();
             string ActPath;
-            ActPath = ExActPath.Substring(0, ExActPath.LastIndexOf("\\"));
+            ActPath = ExActPath.Substring(0, ExActPath.LastIndexOf(Path.DirectorySeparatorChar));
             return ActPath;
         }
 
@@ -94,8 +94,8 @@ namespace File_Join
         private string GetPath(string Path)
         {
             string Res;
-            Res = Path.Substring(0, Path.LastIndexOf("\\"));
-            if (Res.Length < 3) Res += "\\";
+            Res = Path.Substring(0, Path.LastIndexOf(System.IO.Path.DirectorySeparatorChar));
+            if (Res.Length < 3) Res += System.IO.Path.DirectorySeparatorChar;
             return Res;
         }
 
@@ -138,11 +138,11 @@ namespace File_Join
             Stopwatch sw_ = new Stopwatch();
             sw_.Start();
             string vv = OutFileNamePath;
-            if (vv.Substring(vv.Length - 1) != "\\") vv += "\\";
+            if (vv.Substring(vv.Length - 1) != Path.DirectorySeparatorChar.ToString()) vv += Path.DirectorySeparatorChar;
             if (Part == 1 & ipart == 1 & !Pause)
             {
                 tlen = 10240;
-                InputFileName = GetPath(InFileNamePath) + "\\";
+                InputFileName = GetPath(InFileNamePath) + Path.DirectorySeparatorChar;
                 this.sw = new StreamWriter(vv + ToJoin[0]);
                 this.closesw = true;
                 this.NrOfParts = Convert.ToInt32(ToJoin[1]);
