@@ -9,10 +9,11 @@ namespace File_Join.Tests
 {
     public class ProgramTests
     {
+        private static readonly int[] Sizes = { 300, 25000, 7 };
         private static readonly string[] Inputs = { "movie.1", "movie.2", "movie.3", "movie.lst", "Log.txt" };
         private readonly string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 
-        private byte[] Setup(string password, params int[] sizes)
+        private byte[] Setup(string password)
         {
             Directory.CreateDirectory(this.dir);
             foreach (string built in new[] { "File_Join.dll", "File_Join.runtimeconfig.json" })
@@ -21,14 +22,14 @@ namespace File_Join.Tests
             }
             Random random = new Random(1);
             byte[] whole = new byte[0];
-            for (int i = 0; i < sizes.Length; i++)
+            for (int i = 0; i < Sizes.Length; i++)
             {
-                byte[] part = new byte[sizes[i]];
+                byte[] part = new byte[Sizes[i]];
                 random.NextBytes(part);
                 File.WriteAllBytes(Path.Combine(this.dir, "movie." + (i + 1)), part);
                 whole = whole.Concat(part).ToArray();
             }
-            File.WriteAllLines(Path.Combine(this.dir, "movie.lst"), new[] { "movie", sizes.Length.ToString() });
+            File.WriteAllLines(Path.Combine(this.dir, "movie.lst"), new[] { "movie", Sizes.Length.ToString() });
             string log = Convert.ToBase64String(Encoding.Unicode.GetBytes("movie.lst"));
             if (password != null) log += "\n" + Convert.ToBase64String(Encoding.Unicode.GetBytes(password));
             File.WriteAllText(Path.Combine(this.dir, "Log.txt"), log);
@@ -56,7 +57,7 @@ namespace File_Join.Tests
         [Fact]
         public void JoinsThePartsAndRemovesTheInputs()
         {
-            byte[] whole = this.Setup(null, 300, 25000, 7);
+            byte[] whole = this.Setup(null);
 
             Assert.Contains("Join Succeeded!", this.Run(""));
             Assert.Equal(whole, File.ReadAllBytes(Path.Combine(this.dir, "movie")));
@@ -66,7 +67,7 @@ namespace File_Join.Tests
         [Fact]
         public void WrongPasswordLeavesEveryFileAndRightOneJoins()
         {
-            byte[] whole = this.Setup("secret", 300, 25000, 7);
+            byte[] whole = this.Setup("secret");
 
             Assert.Contains("Authentication Failed", this.Run("wrong\n\n"));
             Assert.False(File.Exists(Path.Combine(this.dir, "movie")));
