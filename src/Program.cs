@@ -128,8 +128,7 @@ namespace File_Join
 
         private string[] LoadFile(string Path)
         {
-            string[] siol = System.IO.File.ReadAllLines(Path);
-            return siol;
+            return System.IO.File.ReadAllLines(Path);
         }
 
         private void Join()
@@ -214,8 +213,7 @@ namespace File_Join
             double Res;
             Res = size / piecesize;
             if (size % piecesize != 0) Res += 1;
-            int result = (int)Res;
-            return result;
+            return (int)Res;
         }
 
         public string Dcrypt(string ChiferText)
