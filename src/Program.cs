@@ -74,7 +74,7 @@ namespace File_Join
 
         private string GetLocation()
         {
-            string ExActPath = System.Reflection.Assembly.GetExecutingAssembly().Location.ToString();
+            string ExActPath = System.Reflection.Assembly.GetExecutingAssembly().Location;
             string ActPath;
             ActPath = ExActPath.Substring(0, ExActPath.LastIndexOf(Path.DirectorySeparatorChar));
             return ActPath;
@@ -87,7 +87,6 @@ namespace File_Join
         {
             InFileNamePath = filename;
             ToJoin = LoadFile(InFileNamePath);
-            GetPath(filename);
             OutFileNamePath = GetPath(filename);
         }
 
