@@ -135,13 +135,13 @@ namespace File_Join
 
             Stopwatch sw_ = new Stopwatch();
             sw_.Start();
-            string vv = OutFileNamePath;
-            if (vv.Substring(vv.Length - 1) != Path.DirectorySeparatorChar.ToString()) vv += Path.DirectorySeparatorChar;
+            string outFolder = OutFileNamePath;
+            if (outFolder.Substring(outFolder.Length - 1) != Path.DirectorySeparatorChar.ToString()) outFolder += Path.DirectorySeparatorChar;
             if (Part == 1 & ipart == 1 & !Pause)
             {
                 tlen = 10240;
                 InputFileName = GetPath(InFileNamePath) + Path.DirectorySeparatorChar;
-                this.sw = new StreamWriter(vv + ToJoin[0]);
+                this.sw = new StreamWriter(outFolder + ToJoin[0]);
                 this.closesw = true;
                 this.NrOfParts = Convert.ToInt32(ToJoin[1]);
             }
